@@ -91,7 +91,7 @@ public static class Program
 	}
 
 	// Also finds an inactive object, which GameObject.Find does not.
-	static GameObject Find(string name)
+	public static GameObject Find(string name)
 	{
 		return Engine.objects.FirstOrDefault(o => o.name == name);
 	}

@@ -29,10 +29,9 @@ public class JobTests
 			Run("1 " + key, "1");
 	}
 
-	static GameObject Find(string name) => Engine.objects.First(o => o.name == name);
-	static Transform Player => Find("Player").transform;
-	static Vector3 Velocity => Find("Player").GetComponent<Rigidbody>().velocity;
-	static Animator Animator => Find("Player").GetComponent<Animator>();
+	static Transform Player => Program.Find("Player").transform;
+	static Vector3 Velocity => Program.Find("Player").GetComponent<Rigidbody>().velocity;
+	static Animator Animator => Program.Find("Player").GetComponent<Animator>();
 
 	static float WalkForward(string keys)
 	{
@@ -77,8 +76,8 @@ public class JobTests
 	[Fact]
 	public void TheKonamiCodeRunsTheSpecialJumpToItsEndAndAWrongKeyStartsNothing()
 	{
-		var camera = Find("Main Camera").transform;
-		var audio = Find("AudioManager").GetComponent<AudioSource>();
+		var camera = Program.Find("Main Camera").transform;
+		var audio = Program.Find("AudioManager").GetComponent<AudioSource>();
 		string cameraPlace = camera.localPosition.ToString();
 		Type("up", "up", "down", "down", "left", "right", "b", "right", "b", "a");
 		Run("100");
@@ -106,7 +105,7 @@ public class JobTests
 	public void TheHostTakesAuthorityOnEnableGivesItUpOnDisableAndThePlayerKeepsItsOwner()
 	{
 		var host = NetworkServer.connections[0];
-		var crate = Find("Crate").GetComponent<AuthorityManager>();
+		var crate = Program.Find("Crate").GetComponent<AuthorityManager>();
 		var identity = crate.GetComponent<NetworkIdentity>();
 		var lid = new GameObject("Lid");
 		lid.SetActive(false);
@@ -122,14 +121,14 @@ public class JobTests
 		Assert.Same(host, identity.connectionToClient);
 		Assert.Contains("(SyncPositionScript) Requesting auth from: connection(0)", log.ToString());
 		Run("active Player 0", "active Player 1");
-		Assert.Same(host, Find("Player").GetComponent<NetworkIdentity>().connectionToClient);
-		Assert.True(Find("Camera Rig").activeInHierarchy);
+		Assert.Same(host, Program.Find("Player").GetComponent<NetworkIdentity>().connectionToClient);
+		Assert.True(Program.Find("Camera Rig").activeInHierarchy);
 	}
 
 	[Fact]
 	public void AMovedObjectWithAuthorityGoesUnderItsChunkAndStaysWhereNoChunkIsLoaded()
 	{
-		var crate = Find("Crate").transform;
+		var crate = Program.Find("Crate").transform;
 		Assert.Equal("Chunk 0, 0", crate.parent.name);
 		Run("move Crate 20 0 40", "1");
 		Assert.Equal("Chunk 1, 2", crate.parent.name);
@@ -141,7 +140,7 @@ public class JobTests
 	[Fact]
 	public void TheWorldFloorsPositionsToChunksAndHasNoChunkOutsideItself()
 	{
-		var world = Find("World").GetComponent<World>();
+		var world = Program.Find("World").GetComponent<World>();
 		Assert.Equal(new ChunkCoord(-1, 2), world.GetChunkCoordFromVector3(new Vector3(-0.5f, 0, 47.9f)));
 		Assert.Equal("Chunk 3, 0", world.GetChunkFromCoord(new ChunkCoord(3, 0)).name);
 		Assert.Null(world.GetChunkFromCoord(new ChunkCoord(4, 0)));
@@ -150,8 +149,8 @@ public class JobTests
 	[Fact]
 	public void HoveringAPartOutlinesItsParentAndItsPartsAndItsClicksReachTheParent()
 	{
-		var table = Find("Table").GetComponent<Outline>();
-		var leg = Find("Leg").GetComponent<Outline>();
+		var table = Program.Find("Table").GetComponent<Outline>();
+		var leg = Program.Find("Leg").GetComponent<Outline>();
 		Run("hover Leg", "1");
 		Assert.True(table.enabled && leg.enabled);
 		Run("1 mouse 0", "1", "1 mouse 1");
