@@ -118,7 +118,7 @@ public class AuthorityManager : NetworkBehaviour
 	}
 
 	// Called by the object with authority when it is disabled, so that the authority is handed to another client.
-	[Command(ignoreAuthority = true)]
+	[Command]
 	void CmdAssignNewAuthority()
 	{
 		networkId.RemoveClientAuthority();
