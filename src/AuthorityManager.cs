@@ -71,17 +71,17 @@ public class AuthorityManager : NetworkBehaviour
 	[Command(ignoreAuthority = true)]
 	void CmdRequestAuth(NetworkConnectionToClient connection)
 	{
-		Debug.Log("(SyncPositionScript) Requesting auth from: " + connection);
+		Debug.Log("(AuthorityManager) Requesting auth from: " + connection);
 		if (connection == NetworkServer.connections[0] && isActiveAndEnabled || 
 			(!isActiveAndEnabled && networkId.connectionToClient == null))
 		{
-			Debug.Log("(SyncPositionScript) Pre-setting auth to: " + connection);
+			Debug.Log("(AuthorityManager) Pre-setting auth to: " + connection);
 			SetAuth(connection);
 		}
 	}
 
 	// When the host is the one setting authority, the request auth function can't be used
-	// because the host SyncPositionScript is always active and enabled, using this as a simple way around it.
+	// because the host AuthorityManager is always active and enabled, using this as a simple way around it.
 	[Command(ignoreAuthority = true)]
 	void CmdSetAuth(NetworkConnectionToClient connection)
 	{

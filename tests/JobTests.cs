@@ -119,7 +119,7 @@ public class JobTests
 		crate.hostPriority = false;
 		Run("active Crate 0", "active Crate 1");
 		Assert.Same(host, identity.connectionToClient);
-		Assert.Contains("(SyncPositionScript) Requesting auth from: connection(0)", log.ToString());
+		Assert.Contains("(AuthorityManager) Requesting auth from: connection(0)", log.ToString());
 		Run("active Player 0", "active Player 1");
 		Assert.Same(host, Program.Find("Player").GetComponent<NetworkIdentity>().connectionToClient);
 		Assert.True(Program.Find("Camera Rig").activeInHierarchy);
