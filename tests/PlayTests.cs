@@ -6,11 +6,11 @@ using UnityEngine;
 using Xunit;
 
 // Each test plays the start's scene as a user does: lines of frames with keys, the mouse, moves and activation.
-public class JobTests
+public class PlayTests
 {
 	readonly StringWriter log = new();
 
-	public JobTests()
+	public PlayTests()
 	{
 		Console.SetError(log);
 		Program.BuildScene();
